@@ -182,7 +182,7 @@ public class GameManager : MonoBehaviour
 
         if (deck.currentCard.cardTitle.StartsWith("tutorial"))
         {
-            GameObject cardImageO = GameObject.Find("Card(Clone)");
+            GameObject cardImageO = displayedCard;
             cardImageO.AddComponent<Tutorial>();
         }
 
@@ -663,8 +663,20 @@ public class GameManager : MonoBehaviour
         {
             BinaryFormatter bf = new BinaryFormatter();
             FileStream file = File.Open(Application.persistentDataPath + "/savegame.dat", FileMode.Open);
-            PlayerData data = (PlayerData)bf.Deserialize(file);
-            file.Close();
+            PlayerData data;
+            try
+            {
+                data = (PlayerData)bf.Deserialize(file);
+            }
+            // A corrupt or outdated save starts a new game
+            catch (Exception)
+            {
+                return false;
+            }
+            finally
+            {
+                file.Close();
+            }
 
             if (data.dataExists)
             {

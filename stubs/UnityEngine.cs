@@ -99,7 +99,6 @@ namespace UnityEngine
         {
             if (obj is GameObject gameObject)
             {
-                gameObject.destroying = true;
                 Engine.destroyed.Add(gameObject);
                 foreach (Transform child in gameObject.transform.children) Destroy(child.gameObject);
             }
@@ -109,7 +108,6 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal List<Component> components = new List<Component>();
-        internal bool destroying;
         public Transform transform;
         public bool activeSelf { get; private set; } = true;
 
@@ -120,7 +118,7 @@ namespace UnityEngine
             Engine.world.Add(this);
         }
 
-        public static GameObject Find(string name) => Engine.world.FirstOrDefault(o => o.name == name && o.activeSelf && !o.destroying);
+        public static GameObject Find(string name) => Engine.world.FirstOrDefault(o => o.name == name && o.activeSelf);
         public void SetActive(bool value) => activeSelf = value;
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
