@@ -134,15 +134,15 @@ public class GameManager : MonoBehaviour
     public void CardRandomPick(Card selectedCard, string destination)
     {
         int exceptions = 1;
-        List<string> tutorialList = new List<string>(selectedCard.cardRandomLinks);
+        List<string> randomLinks = new List<string>(selectedCard.cardRandomLinks);
         while (true)
         {
-            int size = tutorialList.Count;
+            int size = randomLinks.Count;
             if (size == 0) return;
 
             int randomint = rnd.Next(size);
 
-            destination = tutorialList[randomint];
+            destination = randomLinks[randomint];
 
 
             if (deck.cardDict.ContainsKey(destination))
@@ -152,13 +152,13 @@ public class GameManager : MonoBehaviour
                     selectedCard.cardTitle == deck.cardDict[destination].cardTitle ||
                     deck.cardDict[destination].locked > 0)
                 {
-                    tutorialList.Remove(destination);
+                    randomLinks.Remove(destination);
                     continue;
                 }
             }
             else
             {
-                tutorialList.Remove(destination);
+                randomLinks.Remove(destination);
                 continue;
             }
 
@@ -182,8 +182,7 @@ public class GameManager : MonoBehaviour
 
         if (deck.currentCard.cardTitle.StartsWith("tutorial"))
         {
-            GameObject cardImageO = displayedCard;
-            cardImageO.AddComponent<Tutorial>();
+            displayedCard.AddComponent<Tutorial>();
         }
 
         if (!playerData.cardsOpened.ContainsKey(deck.level))
