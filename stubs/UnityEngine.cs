@@ -189,7 +189,7 @@ namespace UnityEngine
     public static class Application
     {
         public static string persistentDataPath = Directory.CreateDirectory(
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CEO")).FullName;
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "CEO")).FullName;
     }
 
     public static class Input
